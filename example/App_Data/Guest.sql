@@ -1,0 +1,1 @@
+CREATE TABLE Guest (Name nvarchar(50));
