@@ -507,13 +507,12 @@ namespace SqlServerStub
             if (type == 0xE7 || type == 0xEF || type == 0xA7 || type == 0xAF || type == 0xA5)
             {
                 bool max = ReadUInt16() == 0xFFFF;
-                if (type != 0xA5)
+                if (type == 0xA7 || type == 0xAF)
                 {
                     // varchar bytes are in the ANSI code page of the collation's LCID
-                    int lcid = BitConverter.ToInt32(message, pos) & 0xFFFFF;
-                    encoding = type == 0xA7 || type == 0xAF ? Encoding.GetEncoding(new CultureInfo(lcid).TextInfo.ANSICodePage) : encoding;
-                    pos += 5;
+                    encoding = Encoding.GetEncoding(new CultureInfo(BitConverter.ToInt32(message, pos) & 0xFFFFF).TextInfo.ANSICodePage);
                 }
+                pos += type == 0xA5 ? 0 : 5;   // collation
                 int length = max ? 0 : ReadUInt16();
                 data = max ? ReadPlp() : length == 0xFFFF ? null : Read(length);
             }
