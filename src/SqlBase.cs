@@ -396,6 +396,9 @@ public class SqlParameter2
                 myCommand.Dispose();
                 new error(ex.Message);
             }
+            // Clearing releases the parameters, which can belong to only one collection at a
+            // time, so the caller can pass the same ones to another call.
+            myCommand.Parameters.Clear();
             myCommand.Dispose();
             this.Close();
             return ReturnResult;
@@ -425,6 +428,7 @@ public class SqlParameter2
                 myCommand.Dispose();
                 new error(ex.Message);
             }
+            myCommand.Parameters.Clear();
             myCommand.Dispose();
             this.Close();
             return ReturnResult;
@@ -444,16 +448,17 @@ public class SqlParameter2
                 
                 SqlDataAdapter dataAdapter = new SqlDataAdapter(sql, myConn);
                 // Fill leaves the connection in the state it found it, so the Close below is what
-                // closes it after the query. A query with no rows gives a table with its columns
-                // and no rows. A failed query returns the new table without rows.
+                // closes it after the query, whether or not it fails. A query with no rows gives a
+                // table with its columns and no rows. A failed query returns the new table without
+                // rows.
                 dataAdapter.Fill(myTable);
                 dataAdapter.Dispose();
-                this.Close();
             }
             catch (Exception ex)
             {
                 new error(ex.Message);
             }
+            this.Close();
             return myTable;
         }
         /// <summary>
@@ -478,13 +483,14 @@ public class SqlParameter2
                 // added above.
                 dataAdapter.SelectCommand = myCommand;
                 dataAdapter.Fill(myTable);
+                myCommand.Parameters.Clear();
                 dataAdapter.Dispose();
-                this.Close();
             }
             catch (Exception ex)
             {
                 new error(ex.Message);
             }
+            this.Close();
             return myTable;
         }
         /// <summary>
@@ -507,13 +513,14 @@ public class SqlParameter2
                 SqlDataAdapter dataAdapter = new SqlDataAdapter();
                 dataAdapter.SelectCommand = myCommand;
                 dataAdapter.Fill(myTable);
+                myCommand.Parameters.Clear();
                 dataAdapter.Dispose();
-                this.Close();
             }
             catch (Exception ex)
             {
                 new error(ex.Message);
             }
+            this.Close();
             return myTable;
         }
         /// <summary>
@@ -577,6 +584,7 @@ public class SqlParameter2
                 new error(ex.Message);
                 rst = 0;
             }
+            myCommand.Parameters.Clear();
             this.Close();
             return rst;
         }
@@ -608,6 +616,7 @@ public class SqlParameter2
                 new error(ex.Message);
                 rst = 0;
             }
+            myCommand.Parameters.Clear();
             this.Close();
             return rst;
         }
@@ -837,6 +846,7 @@ public class SqlParameter2
                 myCommand.Dispose();
                 new error(ex.Message);
             }
+            myCommand.Parameters.Clear();
             myCommand.Dispose();
             this.Close();
             return ReturnResult;
@@ -857,12 +867,12 @@ public class SqlParameter2
                 OleDbDataAdapter dataAdapter = new OleDbDataAdapter(sql, myConn);
                 dataAdapter.Fill(myTable);
                 dataAdapter.Dispose();
-                this.Close();
             }
             catch (Exception ex)
             {
                 new error(ex.Message);
             }
+            this.Close();
             return myTable;
         }
 
@@ -923,6 +933,7 @@ public class SqlParameter2
                 new error(ex.Message);
                 rst = 0;
             }
+            myCommand.Parameters.Clear();
             this.Close();
             return rst;
         }
@@ -944,13 +955,14 @@ public class SqlParameter2
                 }
                 OleDbDataAdapter dataAdapter = new OleDbDataAdapter(myCommand);
                 dataAdapter.Fill(myTable);
+                myCommand.Parameters.Clear();
                 dataAdapter.Dispose();
-                this.Close();
             }
             catch (Exception ex)
             {
                 new error(ex.Message);
             }
+            this.Close();
             return myTable;
         }
         #endregion
@@ -1031,6 +1043,10 @@ public class SqlParameter2
     /// </summary>
     public class error
     {
+        // One lock for all requests in the process: the writer opens the day's file exclusively,
+        // so a second request logging at the same time would otherwise throw.
+        private static readonly object fileLock = new object();
+
         /// <summary>
         /// 构造方法，输出操作异常信息
         /// </summary>
@@ -1048,14 +1064,17 @@ public class SqlParameter2
             // The file is named like yyyy-MM-ddLog.txt, so every error on the same day lands in
             // the same file.
             string patch = System.Web.HttpContext.Current.Server.MapPath("~/ErrLog/" + date + "Log.txt");
-            // Passing true appends to an existing file instead of overwriting it. Encoding.Default
-            // is the machine's ANSI code page, so the text is written in that encoding.
-            System.IO.StreamWriter sr = new System.IO.StreamWriter(patch, true, System.Text.Encoding.Default);
-            // Environment.NewLine sequences become spaces so a multi-line message stays on one
-            // line of the log.
-            sr.WriteLine(ex.Replace(Environment.NewLine, " "));
-            sr.Dispose();
-            sr.Close();
+            lock (fileLock)
+            {
+                // Passing true appends to an existing file instead of overwriting it. Encoding.Default
+                // is the machine's ANSI code page, so the text is written in that encoding.
+                System.IO.StreamWriter sr = new System.IO.StreamWriter(patch, true, System.Text.Encoding.Default);
+                // Environment.NewLine sequences become spaces so a multi-line message stays on one
+                // line of the log.
+                sr.WriteLine(ex.Replace(Environment.NewLine, " "));
+                sr.Dispose();
+                sr.Close();
+            }
         }
     }
     /// <summary>

@@ -76,8 +76,13 @@ namespace DataBase.Tests
         public void SingleStatementsRunAlone()
         {
             Assert.True(db.ExecuteSql("CREATE TABLE Single (Name nvarchar(50))"));
-            Assert.True(db.ExecuteSql(new SqlServerPara("INSERT INTO Single VALUES (@Name)", new[] { new SqlParameter("@Name", "a") })));
-            Assert.True(db.ExecuteSql(new SqlServerPara2("INSERT INTO Single VALUES (@Name)", new List<SqlParameter2> { new SqlParameter2("@Name", "b", SqlDbType.NVarChar, "50") })));
+            // each statement's parameters are then used again by the next call
+            SqlParameter[] name = { new SqlParameter("@Name", "a") };
+            Assert.True(db.ExecuteSql(new SqlServerPara("INSERT INTO Single VALUES (@Name)", name)));
+            Assert.Equal(1, db.Scalar(new SqlServerPara("SELECT COUNT(1) FROM Single WHERE Name = @Name", name)));
+            List<SqlParameter2> name2 = new List<SqlParameter2> { new SqlParameter2("@Name", "b", SqlDbType.NVarChar, "50") };
+            Assert.True(db.ExecuteSql(new SqlServerPara2("INSERT INTO Single VALUES (@Name)", name2)));
+            Assert.Equal(1, db.Scalar(new SqlServerPara2("SELECT COUNT(1) FROM Single WHERE Name = @Name", name2)));
             Assert.Equal(2, db.Scalar("SELECT COUNT(1) FROM Single"));
             Assert.False(db.ExecuteSql("INSERT INTO Missing3 VALUES ('c')"));
             Assert.Contains("no such table: Missing3", site.Log().Last());
@@ -90,22 +95,32 @@ namespace DataBase.Tests
             DataTable all = db.DataTable("SELECT Id, Name FROM Query ORDER BY Id");
             Assert.Equal(new[] { typeof(int), typeof(string) }, all.Columns.Cast<DataColumn>().Select(c => c.DataType));
             Assert.Equal(2, all.Rows.Count);
-            DataTable one = db.DataTable(new SqlServerPara("SELECT Name FROM Query WHERE Id = @Id", new[] { new SqlParameter("@Id", 2) }));
+            // a page query and then its count, with the same parameters
+            SqlParameter[] id = { new SqlParameter("@Id", 2) };
+            DataTable one = db.DataTable(new SqlServerPara("SELECT Name FROM Query WHERE Id = @Id", id));
             Assert.Equal("b", one.Rows.Cast<DataRow>().Single()["Name"]);
-            DataTable none = db.DataTable(new SqlServerPara2("SELECT Id, Name FROM Query WHERE Id = @Id", new List<SqlParameter2> { new SqlParameter2("@Id", "3", SqlDbType.Int, "0") }));
+            Assert.Equal(1, db.Scalar(new SqlServerPara("SELECT COUNT(1) FROM Query WHERE Id = @Id", id)));
+            List<SqlParameter2> id2 = new List<SqlParameter2> { new SqlParameter2("@Id", "3", SqlDbType.Int, "0") };
+            DataTable none = db.DataTable(new SqlServerPara2("SELECT Id, Name FROM Query WHERE Id = @Id", id2));
             Assert.Equal(2, none.Columns.Count);
             Assert.Empty(none.Rows);
+            Assert.True(db.ExecuteSql(new SqlServerPara2("INSERT INTO Query (Id) VALUES (@Id)", id2)));
             DataTable failed = db.DataTable("SELECT * FROM Missing4");
             Assert.Empty(failed.Columns);
             Assert.Contains("no such table: Missing4", site.Log().Last());
+            Assert.Equal(ConnectionState.Closed, db.myConn.State);
         }
 
         [Fact]
         public void ScalarGivesAnInt32OrZero()
         {
             db.ExecuteSql(new[] { "CREATE TABLE Counted (Id int, Name nvarchar(50))", "INSERT INTO Counted VALUES (1, NULL)" });
-            Assert.Equal(1, db.Scalar(new SqlServerPara("SELECT COUNT(1) FROM Counted WHERE Id = @Id", new[] { new SqlParameter("@Id", 1) })));
-            Assert.Equal(1, db.Scalar(new SqlServerPara2("SELECT COUNT(1) FROM Counted WHERE Id = @Id", new List<SqlParameter2> { new SqlParameter2("@Id", "1", SqlDbType.Int, "0") })));
+            SqlParameter[] id = { new SqlParameter("@Id", 1) };
+            Assert.Equal(1, db.Scalar(new SqlServerPara("SELECT COUNT(1) FROM Counted WHERE Id = @Id", id)));
+            Assert.Equal(1, db.DataTable(new SqlServerPara("SELECT Id FROM Counted WHERE Id = @Id", id)).Rows.Count);
+            List<SqlParameter2> id2 = new List<SqlParameter2> { new SqlParameter2("@Id", "1", SqlDbType.Int, "0") };
+            Assert.Equal(1, db.Scalar(new SqlServerPara2("SELECT COUNT(1) FROM Counted WHERE Id = @Id", id2)));
+            Assert.Equal(1, db.DataTable(new SqlServerPara2("SELECT Id FROM Counted WHERE Id = @Id", id2)).Rows.Count);
             int logged = site.Log().Length;
             Assert.Equal(0, db.Scalar("SELECT Id FROM Counted WHERE Id = 2"));
             Assert.Equal(0, db.Scalar("SELECT Name FROM Counted"));
