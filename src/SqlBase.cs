@@ -152,8 +152,8 @@ public class SqlParameter2
         {
             // A missing key makes the AppSettings indexer return null, so construction throws a
             // NullReferenceException. The connection is only created here; each call opens it.
-            string ConnrctionString = ConfigurationManager.AppSettings[KeyName].ToString();
-            myConn = new SqlConnection(ConnrctionString);
+            string ConnectionString = ConfigurationManager.AppSettings[KeyName].ToString();
+            myConn = new SqlConnection(ConnectionString);
         }
         #endregion
 
@@ -657,8 +657,8 @@ public class SqlParameter2
         /// </summary>
         public Aceess(string KeyName)
         {
-            string ConnrctionString = ConfigurationManager.AppSettings[KeyName].ToString();
-            myConn = new OleDbConnection(ConnrctionString);
+            string ConnectionString = ConfigurationManager.AppSettings[KeyName].ToString();
+            myConn = new OleDbConnection(ConnectionString);
         }
         #endregion
 
@@ -1063,12 +1063,12 @@ public class SqlParameter2
             string date = System.DateTime.Now.ToString("yyyy-MM-dd");
             // The file is named like yyyy-MM-ddLog.txt, so every error on the same day lands in
             // the same file.
-            string patch = System.Web.HttpContext.Current.Server.MapPath("~/ErrLog/" + date + "Log.txt");
+            string path = System.Web.HttpContext.Current.Server.MapPath("~/ErrLog/" + date + "Log.txt");
             lock (fileLock)
             {
                 // Passing true appends to an existing file instead of overwriting it. Encoding.Default
                 // is the machine's ANSI code page, so the text is written in that encoding.
-                System.IO.StreamWriter sr = new System.IO.StreamWriter(patch, true, System.Text.Encoding.Default);
+                System.IO.StreamWriter sr = new System.IO.StreamWriter(path, true, System.Text.Encoding.Default);
                 // Environment.NewLine sequences become spaces so a multi-line message stays on one
                 // line of the log.
                 sr.WriteLine(ex.Replace(Environment.NewLine, " "));
