@@ -1120,7 +1120,7 @@ public class SqlParameter2
             {
                 // Convert.ToDateTime returns DateTime.MinValue for a null string, so null counts
                 // as a date. Other strings are parsed with the current culture's date formats.
-                DateTime d = System.Convert.ToDateTime(input);
+                System.Convert.ToDateTime(input);
                 return true;
             }
             catch
@@ -1139,7 +1139,7 @@ public class SqlParameter2
                 // Convert.ToInt32 returns 0 for a null string, so null counts as an integer. Text
                 // outside the Int32 range, such as "3000000000", throws OverflowException and
                 // gives false. Parsing follows the current culture.
-                int d = System.Convert.ToInt32(strText);
+                System.Convert.ToInt32(strText);
                 return true;
             }
             catch
